@@ -23,7 +23,7 @@ namespace DailyReportApplication
                 throw new ArgumentNullException("fieldItem");
             if (fieldInfo == null || fieldInfo.Length == 0)
                 throw new ArgumentNullException("fieldInfo");
-            if (_uniqueColumnIndex < 0) throw new ArgumentException("uniqueColumnIndex");
+            if (uniqueColumnIndex < 0) throw new ArgumentException("uniqueColumnIndex");
 
              _fileName = fileName;
              _fieldItem = fieldItem;

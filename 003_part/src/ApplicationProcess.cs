@@ -85,6 +85,8 @@ namespace PeriodicChecker
 				try
 				{
 					_process = Process.GetProcessById(_processId);
+					if (_process.HasExited)
+						throw new ProcessException(_process);
 					_alive = false;
 
 					if (_process != null)

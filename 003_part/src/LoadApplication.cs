@@ -20,6 +20,7 @@ namespace PeriodicChecker
 			_periodicChecker.ProcessCrashedEvent += 
 				new PeriodicChecker.ProcessStatusEventHandler(_periodicChecker_ProcessCrashedEvent);
 			_applicationProcess.StartupProcess();
+			_periodicChecker.Start(_checkPeriod);
 		}
 
 		public LoadApplication(string applicationName, string applicationArgs, int checkPeriod) : 

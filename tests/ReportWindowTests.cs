@@ -81,15 +81,14 @@ namespace DailyReport.Tests
         }
 
         [Fact]
-        public void Export_FillsTheTemplateWithTheRows()
+        public void Export_FillsTheTemplateWithTheRows_EachTime()
         {
             File.Delete("DailyReport.txt");
-            RunWindow(new EventHandler(ClickExport));
+            RunWindow(new EventHandler(ExportEditSaveExport));
             Assert.Null(_message);
-            string exported = File.ReadAllText("DailyReport.txt");
-            Assert.Contains("Monday:\n" + StoredData("Monday") + "\n", exported);
-            Assert.Contains(_today + ":\n" + StoredData(_today) + "\n", exported);
-            Assert.DoesNotContain("{", exported);
+            Assert.Contains("Monday:\n" + StoredData("Monday") + "\n", _seen);
+            Assert.Contains(_today + ":\nExported again.\n", _seen);
+            Assert.DoesNotContain("{", _seen);
         }
 
         [Fact]
@@ -98,6 +97,13 @@ namespace DailyReport.Tests
             ReplaceInReport("<Name>Monday</Name>", "<Name>Someday</Name>");
             RunWindow(new EventHandler(ClickExport));
             Assert.Equal("Export failed.", _message);
+        }
+
+        [Fact]
+        public void Help_ShowsTheHotKeys()
+        {
+            RunWindow(new EventHandler(ClickHelp));
+            Assert.Equal("Show Alt+Ctrl+D, hide Alt+Ctrl+H", _message);
         }
 
         [Fact]
@@ -170,6 +176,20 @@ namespace DailyReport.Tests
         private void ClickExport(object sender, EventArgs e)
         {
             Click(Find(typeof(DailyReportApplicationButton), "Export"));
+        }
+
+        private void ExportEditSaveExport(object sender, EventArgs e)
+        {
+            ClickExport(sender, e);
+            TextBox().Text = "Exported again.";
+            Click(Find(typeof(DailyReportApplicationButton), "Save"));
+            ClickExport(sender, e);
+            _seen = File.ReadAllText("DailyReport.txt");
+        }
+
+        private void ClickHelp(object sender, EventArgs e)
+        {
+            Click(Find(typeof(Label), "Help"));
         }
 
         private void PressHotKeysThenDoubleClickTray(object sender, EventArgs e)

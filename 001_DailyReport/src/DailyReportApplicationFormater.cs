@@ -19,7 +19,6 @@ namespace DailyReportApplication
 		{
 			exportFileName = ConfigurationSettings.AppSettings["ExportFileName"];
 			formaterHelper = new XmlHelper(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + ConfigurationSettings.AppSettings["FormaterFileName"], ConfigurationSettings.AppSettings["ReplaceItem"], ConfigurationSettings.AppSettings["ReplaceInfo"], 0);
-			formaterContent = (string)(formaterHelper.AppointedField(ConfigurationSettings.AppSettings["FormaterContent"])[0]);
 		}
 
 		public static void Export()
@@ -45,6 +44,7 @@ namespace DailyReportApplication
 
 		private void PrepareContext()
 		{
+			formaterContent = (string)(formaterHelper.AppointedField(ConfigurationSettings.AppSettings["FormaterContent"])[0]);
 			DailyReportApplicationContext.InfoHelper.WriteFieldTable();
 			foreach (DataRow row in formaterHelper.GetFieldTable().Rows)
 			{

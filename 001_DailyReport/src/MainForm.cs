@@ -25,10 +25,10 @@ namespace DailyReportApplication {
 		private static Rectangle rectangleMin = new Rectangle(466, 1, 10, 10);
 		private static Rectangle rectangleClose = new Rectangle(476, 0, 21, 11);
         private static Rectangle rectangleTitleButton = new Rectangle(12, 27, 72, 20);
-        private static Rectangle rectangleTextBox = new Rectangle(13, 50, 473, 341);
+        private static Rectangle rectangleTextBox = new Rectangle(13, 50, 473, 311);
         private static Rectangle rectangleButton = new Rectangle(13, 364, 71, 22);
         private static Rectangle rectangleHelp = new Rectangle(448, 368, 40, 16);
-        private static Rectangle rectangleNotice = new Rectangle(13, 30, 140, 16);
+        private static Rectangle rectangleNotice = new Rectangle(13, 6, 140, 18);
 
 		public MainForm()
 		{
@@ -297,6 +297,12 @@ namespace DailyReportApplication {
 
 		private void Help_Click(object sender, EventArgs e)
 		{
+			DailyReportApplicationMessageBox.ShowDialog("Show " + HotKeyText(DailyReportApplicationContext.ShowHotKeyModifier, DailyReportApplicationContext.ShowHotKey) + ", hide " + HotKeyText(DailyReportApplicationContext.HideHotKeyModifier, DailyReportApplicationContext.HideHotKey));
+		}
+
+		private static string HotKeyText(HotKey.HotKeyModifiers modifiers, Keys keyCode)
+		{
+			return (modifiers + "+" + keyCode).Replace(", ", "+").Replace("Control", "Ctrl");
 		}
 
         private void Refresh_NoticeLabel(object sender, System.Timers.ElapsedEventArgs e)

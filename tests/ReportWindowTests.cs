@@ -86,8 +86,8 @@ namespace DailyReport.Tests
             File.Delete("DailyReport.txt");
             RunWindow(new EventHandler(ExportEditSaveExport));
             Assert.Null(_message);
-            Assert.Contains("Monday:\n" + StoredData("Monday") + "\n", _seen);
-            Assert.Contains(_today + ":\nExported again.\n", _seen);
+            Assert.Contains("Monday:\nExported again.\n", _seen);
+            Assert.Contains("Tuesday:\n" + StoredData("Tuesday") + "\n", _seen);
             Assert.DoesNotContain("{", _seen);
         }
 
@@ -178,8 +178,10 @@ namespace DailyReport.Tests
             Click(Find(typeof(DailyReportApplicationButton), "Export"));
         }
 
+        // on Monday's row: the template holds the weekdays only
         private void ExportEditSaveExport(object sender, EventArgs e)
         {
+            Click(Find(typeof(DailyReportApplicationTitleButton), "Monday"));
             ClickExport(sender, e);
             TextBox().Text = "Exported again.";
             Click(Find(typeof(DailyReportApplicationButton), "Save"));

@@ -26,7 +26,7 @@ namespace DailyReport.Tests
 
         public ReportWindowTests()
         {
-            File.Copy(Path.Combine(_directory, Path.Combine("Data", "DailyReport.xml")), _reportFile, true);
+            CopyShippedReport();
         }
 
         [Fact]
@@ -53,7 +53,7 @@ namespace DailyReport.Tests
             RunWindow(null);
             Assert.Equal("DailyReportApplication Crashed.", _message);
 
-            File.Copy(Path.Combine(_directory, Path.Combine("Data", "DailyReport.xml")), _reportFile, true);
+            CopyShippedReport();
             RunWindow(new EventHandler(StartAgain));
             Assert.Equal("Application is runing now.", _message);
         }
@@ -198,13 +198,18 @@ namespace DailyReport.Tests
         {
             // ids as MainForm registers them: 0 ShowHotKey, 1 HideHotKey
             PressHotKey(1);
-            _seen = _form.Visible ? "shown" : "hidden";
+            _seen = Visibility();
             PressHotKey(0);
-            _seen += _form.Visible ? " shown" : " hidden";
+            _seen += " " + Visibility();
             PressHotKey(1);
-            _seen += _form.Visible ? " shown" : " hidden";
+            _seen += " " + Visibility();
             typeof(NotifyIcon).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(TrayIcon(), new object[] { EventArgs.Empty });
-            _seen += _form.Visible ? " shown" : " hidden";
+            _seen += " " + Visibility();
+        }
+
+        private string Visibility()
+        {
+            return _form.Visible ? "shown" : "hidden";
         }
 
         private void PressHotKey(int id)
@@ -302,6 +307,11 @@ namespace DailyReport.Tests
         private string OtherDay()
         {
             return _today == "Monday" ? "Tuesday" : "Monday";
+        }
+
+        private void CopyShippedReport()
+        {
+            File.Copy(Path.Combine(_directory, Path.Combine("Data", "DailyReport.xml")), _reportFile, true);
         }
 
         private void ReplaceInReport(string oldText, string newText)

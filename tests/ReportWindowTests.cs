@@ -23,6 +23,8 @@ namespace DailyReport.Tests
         private Exception _failure;
         private string _message;
         private string _seen;
+        private Thread _windowThread;
+        private Thread _clockThread;
 
         public ReportWindowTests()
         {
@@ -114,6 +116,14 @@ namespace DailyReport.Tests
         }
 
         [Fact]
+        public void Clock_ShowsTheDayAndTime_FromTheWindowsThread()
+        {
+            RunWindow(new EventHandler(WaitForTheClock));
+            Assert.StartsWith(_today + " ", _seen);
+            Assert.Same(_windowThread, _clockThread);
+        }
+
+        [Fact]
         public void XmlHelper_RefusesMissingArgumentsAndANegativeColumn()
         {
             Assert.Equal(typeof(ArgumentNullException), Refusal("", "DailyReport/Items/Item", "DailyReport/Records/Record", 0));
@@ -192,6 +202,25 @@ namespace DailyReport.Tests
         private void ClickHelp(object sender, EventArgs e)
         {
             Click(Find(typeof(Label), "Help"));
+        }
+
+        private void WaitForTheClock(object sender, EventArgs e)
+        {
+            Control clock = (Control)typeof(MainForm).GetField("noticeLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form);
+            clock.TextChanged += new EventHandler(ClockChanged);
+            _windowThread = Thread.CurrentThread;
+            DateTime end = DateTime.Now.AddSeconds(1.5);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            _seen = clock.Text;
+        }
+
+        private void ClockChanged(object sender, EventArgs e)
+        {
+            _clockThread = Thread.CurrentThread;
         }
 
         private void PressHotKeysThenDoubleClickTray(object sender, EventArgs e)

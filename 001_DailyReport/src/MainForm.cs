@@ -202,6 +202,7 @@ namespace DailyReportApplication {
             System.Timers.Timer timer = new System.Timers.Timer();
 
             timer.Interval = 1000;
+            timer.SynchronizingObject = this;
             timer.Enabled = true;
             timer.Elapsed += new ElapsedEventHandler(Refresh_NoticeLabel);
             timer.Start();

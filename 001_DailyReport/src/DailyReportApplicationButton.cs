@@ -32,7 +32,7 @@ namespace DailyReportApplication
 				{
 					if (_normalImage == null)
 					{
-						_normalImage = this.GetImageFormResource(_normalImageName);
+						_normalImage = this.GetImageFromResource(_normalImageName);
 					}
 				}
 				return _normalImage;
@@ -46,7 +46,7 @@ namespace DailyReportApplication
 				{
 					if (_hoverImage == null)
 					{
-						_hoverImage = this.GetImageFormResource(_hoverImageName);
+						_hoverImage = this.GetImageFromResource(_hoverImageName);
 					}
 				}
 				return _hoverImage;
@@ -60,14 +60,14 @@ namespace DailyReportApplication
 				{
 					if (_downImage == null)
 					{
-						_downImage = this.GetImageFormResource(_downImageName);
+						_downImage = this.GetImageFromResource(_downImageName);
 					}
 				}
 				return _downImage;
 			}
 		}
 
-		private Image GetImageFormResource(string name)
+		private Image GetImageFromResource(string name)
 		{
 			return Image.FromStream(_assembly.GetManifestResourceStream(GetType().Namespace + ".Resource." + name));
 		}

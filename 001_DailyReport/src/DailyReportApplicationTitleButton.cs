@@ -34,7 +34,7 @@ namespace DailyReportApplication
                 {
                     if (_normalImage == null)
                     {
-                        _normalImage = this.GetImageFormResource(_normalImageName);
+                        _normalImage = this.GetImageFromResource(_normalImageName);
                     }
                 }
                 return _normalImage;
@@ -48,7 +48,7 @@ namespace DailyReportApplication
                 {
                     if (_hoverImage == null)
                     {
-                        _hoverImage = this.GetImageFormResource(_hoverImageName);
+                        _hoverImage = this.GetImageFromResource(_hoverImageName);
                     }
                 }
                 return _hoverImage;
@@ -62,7 +62,7 @@ namespace DailyReportApplication
                 {
                     if (_downImage == null)
                     {
-                        _downImage = this.GetImageFormResource(_downImageName);
+                        _downImage = this.GetImageFromResource(_downImageName);
                     }
                 }
                 return _downImage;
@@ -76,14 +76,14 @@ namespace DailyReportApplication
                 {
                     if (_focusImage == null)
                     {
-                        _focusImage = this.GetImageFormResource(_focusImageName);
+                        _focusImage = this.GetImageFromResource(_focusImageName);
                     }
                 }
                 return _focusImage;
             }
         }
 
-        private Image GetImageFormResource(string name)
+        private Image GetImageFromResource(string name)
         {
             return Image.FromStream(_assembly.GetManifestResourceStream(GetType().Namespace + ".Resource." + name));
         }

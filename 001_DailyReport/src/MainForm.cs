@@ -20,7 +20,7 @@ namespace DailyReportApplication {
 		private MenuItem exitMenuItem;
 		private DailyReportApplicationTextBox dailyReportApplicationTextBox;
 		private DataRow focusedRow;
-		private DailyReportApplicationTitleButton focusedTittleButton;
+		private DailyReportApplicationTitleButton focusedTitleButton;
 		private Label noticeLabel;
 		private static Rectangle rectangleMin = new Rectangle(466, 1, 10, 10);
 		private static Rectangle rectangleClose = new Rectangle(476, 0, 21, 11);
@@ -261,11 +261,11 @@ namespace DailyReportApplication {
             this.dailyReportApplicationTextBox.Text = (string)focusedRow["Data"];
             this.dailyReportApplicationTextBox.Refresh();
 
-            if (this.focusedTittleButton != null)
+            if (this.focusedTitleButton != null)
             {
-                this.focusedTittleButton.SetNormalStatus();
+                this.focusedTitleButton.SetNormalStatus();
             }
-            this.focusedTittleButton = titleButton;
+            this.focusedTitleButton = titleButton;
         }
 
 	    private void Button_Click(object sender, EventArgs e)
@@ -310,9 +310,9 @@ namespace DailyReportApplication {
         {
             noticeLabel.Text = DateTime.Today.DayOfWeek.ToString() + " " + DateTime.Now.ToLongTimeString();
 
-            if (this.focusedTittleButton != null)
+            if (this.focusedTitleButton != null)
             {
-                this.focusedTittleButton.SetFocusStatus();
+                this.focusedTitleButton.SetFocusStatus();
             }
         }
 

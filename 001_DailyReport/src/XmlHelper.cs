@@ -73,13 +73,13 @@ namespace DailyReportApplication
         public ArrayList AppointedField(string fieldPath)
         {
             XmlNodeList appointedNode = _document.SelectNodes(fieldPath);
-            ArrayList   UrlList = new ArrayList();
+            ArrayList textList = new ArrayList();
             foreach (XmlNode appointed in appointedNode)
             {
-                UrlList.Add(appointed.InnerText);
+                textList.Add(appointed.InnerText);
             }
 
-            return UrlList;
+            return textList;
         }
 
         private void InitializeFieldTable()

@@ -59,7 +59,7 @@ namespace DailyReportApplication
             XmlNodeList findXmlNodeList = _document.SelectNodes(_fieldInfo + '/' + _fieldTable.Columns[_uniqueColumnIndex].ColumnName);
             for (int i = 0; i < _fieldTable.Rows.Count; i++)
             {
-                if (findXmlNodeList[i].InnerText.ToString() == _fieldTable.Rows[i][_uniqueColumnIndex].ToString())
+                if (findXmlNodeList[i].InnerText == _fieldTable.Rows[i][_uniqueColumnIndex].ToString())
                 {
                     foreach (XmlNode writeXmlNode in findXmlNodeList[i].ParentNode.ChildNodes)
                     {
